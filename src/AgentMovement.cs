@@ -66,13 +66,6 @@ public class AgentMovement : Agent
         // start cell.
         previousDistanceToGoal = Vector3.Distance(transform.localPosition, Goal.transform.localPosition);
 
-        if (StepCount >= 36)
-        {
-            Debug.Log("-10reward step > 36");
-            AddReward(-10.0f);
-            EndEpisode();
-        }
-
         // Visits are forgotten each episode, so revisit penalties apply only within one episode.
         visitedPositions.Clear();
     }
@@ -147,6 +140,13 @@ public class AgentMovement : Agent
         {
             // 一般懲罰，避免撞到牆壁
             AddReward(-1.0f);
+        }
+
+        if (StepCount >= 36)
+        {
+            Debug.Log("-10reward step > 36");
+            AddReward(-10.0f);
+            EndEpisode();
         }
     }
 

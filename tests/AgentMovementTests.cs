@@ -107,4 +107,18 @@ public class AgentMovementTests
         Assert.Contains("cumulative reward 99.95", log.ToString());
         Assert.Equal((Start, 0), (agent.transform.localPosition, agent.StepCount));
     }
+
+    [Fact]
+    public void ThirtySixthDecisionCostsTenAndStartsANewEpisode()
+    {
+        var agent = Scene(new Vector3(5, 0, 5));
+        for (var i = 0; i < 35; i++)
+            Step(agent);
+        Assert.Equal(35, agent.StepCount);
+        Assert.DoesNotContain("-10reward", log.ToString());
+        var reward = agent.GetCumulativeReward() - 0.05f - 0.5f - 10;
+        Step(agent);
+        Assert.Contains($"cumulative reward {reward}", log.ToString());
+        Assert.Equal(0, agent.StepCount);
+    }
 }
