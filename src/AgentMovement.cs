@@ -105,20 +105,6 @@ public class AgentMovement : Agent
         // 檢查目標位置是否為牆壁
         Vector3 targetPosition = transform.localPosition + moveDirection * moveDistance;
 
-        // 計算距離獎勵
-        float currentDistanceToGoal = Vector3.Distance(transform.localPosition, Goal.transform.localPosition);
-        // Only moving closer earns a reward, scaled by half the gain: a distance of 5 falling to 4
-        // gives +0.5. Moving away or staying level earns nothing here.
-        if (currentDistanceToGoal < previousDistanceToGoal)
-        {
-            float distanceReward = (previousDistanceToGoal - currentDistanceToGoal) * 0.5f; // 距離獎勵
-            AddReward(distanceReward);
-            Debug.Log("distanceReward : " + distanceReward);
-        }
-
-        // 更新上一步的距離到目標
-        previousDistanceToGoal = currentDistanceToGoal;
-
         if (!IsWallAtPosition(targetPosition))
         {
             transform.localPosition = targetPosition;
@@ -141,6 +127,20 @@ public class AgentMovement : Agent
             // 一般懲罰，避免撞到牆壁
             AddReward(-1.0f);
         }
+
+        // 計算距離獎勵
+        float currentDistanceToGoal = Vector3.Distance(transform.localPosition, Goal.transform.localPosition);
+        // Only moving closer earns a reward, scaled by half the gain: a distance of 5 falling to 4
+        // gives +0.5. Moving away or staying level earns nothing here.
+        if (currentDistanceToGoal < previousDistanceToGoal)
+        {
+            float distanceReward = (previousDistanceToGoal - currentDistanceToGoal) * 0.5f; // 距離獎勵
+            AddReward(distanceReward);
+            Debug.Log("distanceReward : " + distanceReward);
+        }
+
+        // 更新上一步的距離到目標
+        previousDistanceToGoal = currentDistanceToGoal;
 
         if (StepCount >= 36)
         {

@@ -79,7 +79,7 @@ public class AgentMovementTests
     [InlineData(KeyCode.S, -5, 4)]
     public void KeyMovesOneCellForAStepPenalty(KeyCode key, float x, float z)
     {
-        var agent = Scene(new Vector3(5, 0, -5));
+        var agent = Scene(new Vector3(-5, -9, 5));
         Assert.Equal(-0.05f, Step(agent, key), 4);
         Assert.Equal(new Vector3(x, 1, z), agent.transform.localPosition);
     }
@@ -92,7 +92,7 @@ public class AgentMovementTests
         Assert.Equal(Start, agent.transform.localPosition);
         Assert.Equal(-0.05f, Step(agent), 4);
         Assert.Equal(-0.55f, Step(agent), 4);
-        Assert.Equal(-0.05f, Step(agent, KeyCode.W), 4);
+        Assert.Equal(0.45f, Step(agent, KeyCode.W), 4);
         Assert.Equal(0.45f, Step(agent, KeyCode.W), 4);
     }
 
@@ -104,7 +104,7 @@ public class AgentMovementTests
         Assert.Equal(0f, agent.GetCumulativeReward());
         Step(agent, KeyCode.D);
         Physics.Simulate(0.02f);
-        Assert.Contains("cumulative reward 99.95", log.ToString());
+        Assert.Contains("cumulative reward 100.23", log.ToString());
         Assert.Equal((Start, 0), (agent.transform.localPosition, agent.StepCount));
     }
 
