@@ -19,7 +19,7 @@ anchor.AddComponent<GridSensorComponent>();
 var body = Cube("Agent", "Untagged", new Vector3(-5, 1, 5));
 body.AddComponent<Rigidbody>();
 var agent = body.AddComponent<AgentMovement>();
-agent.Goal = Cube("Goal", "Goal", new Vector3(-3, 0.4f, 5));
+agent.Goal = Cube("Goal", "Goal", new Vector3(-3, 1, 5));
 agent.SensorAnchor = anchor;
 
 body.SendMessage("Start");

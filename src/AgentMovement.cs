@@ -152,13 +152,13 @@ public class AgentMovement : Agent
 
     bool IsWallAtPosition(Vector3 targetPosition)
     {
-        // The ray runs from the current local position toward the target for one move length. Any
-        // collider it hits blocks the step, not only objects tagged Wall.
+        // The ray runs from the current position toward the target for one move length. Only a
+        // collider tagged Wall blocks the step.
         Vector3 direction = (targetPosition - transform.localPosition).normalized;
         float distance = Vector3.Distance(transform.localPosition, targetPosition);
 
         // 射線檢查
-        if (Physics.Raycast(new Ray(transform.localPosition, direction), distance))
+        if (Physics.Raycast(new Ray(transform.position, direction), out RaycastHit hit, distance) && hit.collider.gameObject.CompareTag("Wall"))
         {
             return true;  // 牆壁檢測到
         }

@@ -23,6 +23,7 @@ public record struct Vector3(float x, float y, float z)
 }
 
 public record struct Ray(Vector3 origin, Vector3 direction);
+public record struct RaycastHit(BoxCollider collider);
 
 public class Object { public string name; }
 
@@ -34,7 +35,7 @@ public class Component : Object
 }
 
 public class MonoBehaviour : Component { }
-public class Transform : Component { public Vector3 localPosition; }
+public class Transform : Component { public Vector3 localPosition; public Vector3 position => localPosition; }
 public class BoxCollider : Component { }
 public class Collision { public GameObject gameObject; }
 
@@ -82,20 +83,22 @@ public static class Physics
     static HashSet<(GameObject, GameObject)> contacts = new();
     static IEnumerable<BoxCollider> Colliders => GameObject.Scene.Select(o => o.GetComponent<BoxCollider>()).Where(c => c != null);
 
-    public static bool Raycast(Ray ray, float maxDistance) => Colliders.Any(c =>
+    public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) =>
+        (hit = new(Colliders.Where(c => Near(ray, c) <= maxDistance).MinBy(c => Near(ray, c)))).collider != null;
+
+    static float Near(Ray ray, BoxCollider c)
     {
         Vector3 o = ray.origin - c.transform.localPosition, d = ray.direction;
-        float near = 0, far = maxDistance;
+        float near = 0, far = float.MaxValue;
         foreach (var (start, step) in new[] { (o.x, d.x), (o.y, d.y), (o.z, d.z) })
         {
-            if (step == 0 && MathF.Abs(start) > 0.5f) return false;
             float t1 = (-0.5f - start) / step, t2 = (0.5f - start) / step;
             near = MathF.Max(near, MathF.Min(t1, t2));
             far = MathF.Min(far, MathF.Max(t1, t2));
         }
-        // near stays 0 for a cube that holds the origin, and for a zero direction: neither is a hit.
-        return near > 0 && near <= far;
-    });
+        // near stays 0 inside a cube and for a zero direction: no hit.
+        return near > 0 && near <= far ? near : float.MaxValue;
+    }
 
     public static void Simulate(float step)
     {

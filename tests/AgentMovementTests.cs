@@ -85,7 +85,7 @@ public class AgentMovementTests
     }
 
     [Fact]
-    public void StepRulesForCollidersRevisitsAndNearingTheGoal()
+    public void StepRulesForWallsRevisitsAndNearingTheGoal()
     {
         var agent = Scene(new Vector3(-5, 1, 9), new Vector3(-4, 1, 5));
         Assert.Equal(-1f, Step(agent, KeyCode.D), 4);
@@ -99,12 +99,12 @@ public class AgentMovementTests
     [Fact]
     public void TouchingTheGoalRewardsAndStartsANewEpisode()
     {
-        var agent = Scene(new Vector3(-4, 0.4f, 5), new Vector3(-3, 1, 5));
+        var agent = Scene(new Vector3(-4, 1, 5), new Vector3(-3, 1, 5));
         agent.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = GameObject.FindGameObjectsWithTag("Wall")[0] });
         Assert.Equal(0f, agent.GetCumulativeReward());
         Step(agent, KeyCode.D);
         Physics.Simulate(0.02f);
-        Assert.Contains("cumulative reward 100.23", log.ToString());
+        Assert.Contains("cumulative reward 100.45", log.ToString());
         Assert.Equal((Start, 0), (agent.transform.localPosition, agent.StepCount));
     }
 
